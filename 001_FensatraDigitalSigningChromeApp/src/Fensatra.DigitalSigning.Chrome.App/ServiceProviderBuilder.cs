@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using MediatR;
@@ -29,7 +30,7 @@ namespace Fensatra.DigitalSigning.Chrome.App
                     var loggingSection = configuration.GetSection("Logging");
                     if (loggingSection.Exists())
                     {
-                        var logPath = $"{loggingSection.GetValue<string>("logLocation")}\\log.txt";
+                        var logPath = Path.Combine(loggingSection.GetValue<string>("logLocation"), "log.txt");
                         var retainDays = loggingSection.GetValue<string>("logRetainDays");
                         var minLevel = loggingSection.GetValue<Serilog.Events.LogEventLevel>("logMinimumLevel");
                         configuration["Serilog:MinimumLevel"] = minLevel.ToString();

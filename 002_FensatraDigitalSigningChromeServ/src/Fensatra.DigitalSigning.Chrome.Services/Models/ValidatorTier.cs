@@ -1,0 +1,8 @@
+namespace Fensatra.DigitalSigning.Chrome.Services.Models
+{
+    public enum ValidatorTier
+    {
+        First,
+        Second
+    }
+}

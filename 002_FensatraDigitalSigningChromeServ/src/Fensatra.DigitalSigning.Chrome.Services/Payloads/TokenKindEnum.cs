@@ -1,0 +1,7 @@
+namespace Fensatra.DigitalSigning.Chrome.Services.Payloads
+{
+    public enum TokenKindEnum
+    {
+        Soft
+    }
+}
