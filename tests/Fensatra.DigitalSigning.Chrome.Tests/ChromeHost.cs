@@ -12,7 +12,7 @@ namespace Fensatra.DigitalSigning.Chrome.Tests
     {
         public static Response Send(string type, object data = null, string appDirectory = null)
         {
-            var message = new Message { Type = type, Data = data as string ?? (data == null ? null : JsonConvert.SerializeObject(data)) };
+            var message = new Message { Type = type, Data = data == null ? null : JsonConvert.SerializeObject(data) };
             return Send(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(message)), appDirectory);
         }
 
