@@ -26,7 +26,9 @@ namespace Fensatra.DigitalSigning.Chrome.Tests
         {
             Assert.Equal("success", ChromeHost.Send("ping").Type);
 
+            Environment.SetEnvironmentVariable("TZ", "Australia/Sydney"); // the host runs in a zone away from UTC
             var currentDate = ChromeHost.Send("current-date");
+            Environment.SetEnvironmentVariable("TZ", null);
             Assert.Equal("success", currentDate.Type);
             Assert.True((DateTime.Now - DateTime.Parse(currentDate.Data)).Duration() < TimeSpan.FromMinutes(1));
         }
@@ -57,6 +59,7 @@ namespace Fensatra.DigitalSigning.Chrome.Tests
             Assert.Equal(_certificates.Valid.SerialNumber, certificate.CertIdentifier.SerialNumber);
             Assert.Equal(StoreCertificates.Gatekeeper, certificate.Issuer.Name);
             Assert.Equal("jane@example.com", certificate.Subject.Email);
+            Assert.Equal("Citizen Trading, Pty Ltd", certificate.Subject.CompanyName);
             var error = Assert.Single(list.CertificateErrors);
             Assert.Equal(_certificates.Expired.SerialNumber, error.CertificateSerialNumber);
             Assert.Equal(new[] { "Certificate has expired.", "Email from certificate does not match user's email." }, error.ValidationErrors.OrderBy(x => x));

@@ -25,7 +25,7 @@ namespace Fensatra.DigitalSigning.Chrome.Tests
             var name = new X500DistinguishedNameBuilder();
             name.AddCommonName("Jane  Citizen");
             name.AddEmailAddress(email);
-            name.AddOrganizationName("Citizen Trading Pty Ltd");
+            name.AddOrganizationName("Citizen Trading, Pty Ltd");
             name.AddStateOrProvinceName("NSW");
             name.AddCountryOrRegion("AU");
             if (abn != null)

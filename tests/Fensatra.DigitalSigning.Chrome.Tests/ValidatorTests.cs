@@ -32,7 +32,7 @@ namespace Fensatra.DigitalSigning.Chrome.Tests
 
             Assert.Equal(certificate.SerialNumber, details.Identifier.SerialNumber);
             Assert.Equal("Fensatra Test Gatekeeper", details.Issuer.Name);
-            Assert.Equal(("Jane  Citizen", "jane@example.com", "Citizen Trading Pty Ltd", "NSW", "AU"),
+            Assert.Equal(("Jane  Citizen", "jane@example.com", "Citizen Trading, Pty Ltd", "NSW", "AU"),
                 (details.Subject.CommonName, details.Subject.Email, details.Subject.CompanyName, details.Subject.State, details.Subject.Country));
             Assert.Equal(Abn, details.Abn);
             Assert.Equal(certificate.NotAfter.ToUniversalTime(), details.ValidToUtc);

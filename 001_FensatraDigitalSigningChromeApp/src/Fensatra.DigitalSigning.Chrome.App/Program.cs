@@ -118,7 +118,7 @@ namespace Fensatra.DigitalSigning.Chrome.App
                 return request?.Type switch
                 {
                     "ping" => new Response { Type = "success" },
-                    "current-date" => new Response { Type = "success", Data = DateTime.Now.ToString("R") },
+                    "current-date" => new Response { Type = "success", Data = DateTime.UtcNow.ToString("R") },
                     "version" => HandleVersionRequest(),
                     "sign" => await HandleBatchSigningRequest(request),
                     "list" => await HandleListRequest(request),
