@@ -66,15 +66,4 @@ namespace Fensatra.DigitalSigning.Chrome.App
             return services;
         }
     }
-
-    public static class ServiceProviderServiceExtensions
-    {
-        public static T GetService<T>(this IServiceProvider provider)
-        {
-            if (provider is null)
-                throw new ArgumentNullException(nameof(provider));
-
-            return (T)provider.GetService(typeof(T));
-        }
-    }
 }
