@@ -32,7 +32,7 @@ namespace Fensatra.DigitalSigning.Chrome.Services.Services
             if(string.IsNullOrWhiteSpace(serialNumber))
                 throw new ArgumentException("Value cannot be null or whitespace.", nameof(serialNumber));
 
-            (X509Certificate2, CertificateDetails) result = (null, null);
+            (X509Certificate2 certificate, CertificateDetails details) result = (null, null);
 
             foreach (var (storename, storelocation) in CertLocations)
             {
@@ -44,19 +44,19 @@ namespace Fensatra.DigitalSigning.Chrome.Services.Services
 
                 if (certCollection.Count > 0)
                 {
-                    result.Item1 = certCollection[0];
+                    result.certificate = certCollection[0];
                     break;
                 }
             }
 
             // cert with passed serial number not found
-            if (result.Item1 == null)
+            if (result.certificate == null)
             {
                 throw new Exception($"Certificate with serial number {serialNumber} not found");
             }
 
-            result.Item2 = new CertificateDetails(result.Item1);
-            var validationResult = IsValidForSigning(result.Item2, userInfo);
+            result.details = new CertificateDetails(result.certificate);
+            var validationResult = IsValidForSigning(result.details, userInfo);
             if (!validationResult)
             {
                 throw new Exception(
@@ -64,7 +64,7 @@ namespace Fensatra.DigitalSigning.Chrome.Services.Services
             }
 
             _logger.LogInformation($"Certificate with serial number {serialNumber} found");
-            return result.Item1;
+            return result.certificate;
         }
 
 
@@ -107,7 +107,7 @@ namespace Fensatra.DigitalSigning.Chrome.Services.Services
                     }
                     catch (Exception ex)
                     {
-                        _logger.LogWarning($"Failed to decode/validate certificate. Skipping certificate. Message was: {{exMessage}}", ex.Message);
+                        _logger.LogWarning("Failed to decode/validate certificate. Skipping certificate. Message was: {exMessage}", ex.Message);
                         continue;
                     }
                 }
