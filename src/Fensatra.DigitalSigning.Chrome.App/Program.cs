@@ -171,11 +171,11 @@ namespace Fensatra.DigitalSigning.Chrome.App
 
         private static async Task<Response> HandleListRequest(Message request)
         {
-            UserInfo userToken;
+            UserInfo userInfo;
             try
             {
-                userToken = JsonConvert.DeserializeObject<UserInfo>(request.Data);
-                if (userToken == null || !userToken.Valid())
+                userInfo = JsonConvert.DeserializeObject<UserInfo>(request.Data);
+                if (userInfo == null || !userInfo.Valid())
                 {
                     throw new ArgumentException("UserInfo invalid");
                 }
@@ -187,7 +187,7 @@ namespace Fensatra.DigitalSigning.Chrome.App
                 return ErrorResponse("UserInfo invalid");
             }
 
-            var req = new ListCertificatesRequest { UserInfo = userToken };
+            var req = new ListCertificatesRequest { UserInfo = userInfo };
             var response = await Mediator.Send(req);
 
             var responseData = JsonConvert.SerializeObject(response);
