@@ -158,15 +158,13 @@ namespace Fensatra.DigitalSigning.Chrome.Services.Services
             UserInfo userInfo,
             ValidatorTier? validatorTier = null)
         {
-            var validationResults = _userCertValidators
+            return _userCertValidators
              .Where(x => validatorTier == null || x.ValidatorTier == validatorTier)
              .Select(x => x.IsValid(cert, userInfo))
              .Aggregate(
                     ValidationResult.Valid(),
                     (result, current) => result.Merge(current)
                 );
-
-            return validationResults;
         }
     }
 }
